@@ -154,7 +154,7 @@ namespace EF.Tests
             Assert.Equal(0, EF_TnHItemStore_GlobalObject.GetInstance().HoldChangeCounter);
             Assert.False(EF_TnHItemStore_GlobalObject.GetInstance().Checked);
 
-            GameObject gameManager = new GameObject("_GameManager");
+            new GameObject("_GameManager");
             SceneManager.LoadScene("TakeAndHold");
             Assert.Equal(8, Stores().Count(s => s.transform.position.Equals(Parked)));
             Stores().ForEach(UnityEngine.Object.Destroy);
