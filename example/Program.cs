@@ -14,7 +14,6 @@ namespace EF.Example
 {
     public static class Program
     {
-        private static List<TNH_SupplyPoint> Points = new List<TNH_SupplyPoint>();
         private static List<GameObject> Constructors = new List<GameObject>();
 
         public static void Main(string[] args)
@@ -49,7 +48,6 @@ namespace EF.Example
                 TNH_SupplyPoint sp = new GameObject("Supply point " + i).AddComponent<TNH_SupplyPoint>();
                 sp.SetConstructor(c);
                 manager.SupplyPoints.Add(sp);
-                Points.Add(sp);
                 Constructors.Add(c);
             }
             Constructors[4].transform.rotation = Quaternion.AngleAxis(90, new Vector3(1, 0, 0));
@@ -63,14 +61,14 @@ namespace EF.Example
 
             foreach (int i in new[] { 1, 5, 8 })
             {
-                Points[i].SetConstructor(null);
+                manager.SupplyPoints[i].SetConstructor(null);
             }
             manager.HoldPointCompleted(null, true);
             EngineLoop.PlayFrame(0.02f);
             Say("Hold ended; points 1, 5 and 8 have no constructor.");
             PrintStores();
 
-            Points[5].SetConstructor(Constructors[5]);
+            manager.SupplyPoints[5].SetConstructor(Constructors[5]);
             manager.HoldPointCompleted(null, false);
             EngineLoop.PlayFrame(0.02f);
             Say("Hold ended; point 5 has its constructor back.");
@@ -92,7 +90,7 @@ namespace EF.Example
         {
             List<GameObject> stores = UnityEngine.Object.FindObjectsOfType<GameObject>().Where(g => g.name == "EF.TnHItemStore(Clone)").ToList();
             List<string> lines = new List<string>();
-            for (int i = 0; i < Points.Count; ++i)
+            for (int i = 0; i < Constructors.Count; ++i)
             {
                 Vector3 c = Constructors[i].transform.position;
                 GameObject store = stores.FirstOrDefault(s => Math.Abs(s.transform.position.x - c.x) + Math.Abs(s.transform.position.y - c.y) + Math.Abs(s.transform.position.z - c.z) < 1);
