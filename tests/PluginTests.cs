@@ -157,6 +157,8 @@ namespace EF.Tests
             new GameObject("_GameManager");
             SceneManager.LoadScene("TakeAndHold");
             Assert.Equal(8, Stores().Count(s => s.transform.position.Equals(Parked)));
+            // With no TNH_Manager there is nothing to scan, and a frame must not throw.
+            EngineLoop.PlayFrame(0.02f);
             Stores().ForEach(UnityEngine.Object.Destroy);
 
             IM.OD["EF.TnHItemStore"].Prefab = null;

@@ -83,7 +83,7 @@ namespace EF.TnHItemStore
         /// </summary>
         public static TnHItemStore_ItemDefines Read(string path)
         {
-            FileStream fs = new FileStream(path, FileMode.Open);
+            using FileStream fs = new FileStream(path, FileMode.Open);
             XmlSerializer serializer = new XmlSerializer(typeof(TnHItemStore_ItemDefines));
             TnHItemStore_ItemDefines target = new TnHItemStore_ItemDefines();
             target = serializer.Deserialize(fs) as TnHItemStore_ItemDefines;

@@ -108,8 +108,8 @@ namespace EF.BepInPlug.TnHItemStore
             }
         }
         /// <summary>
-        /// Any scene with a _GameManager or a TNH_Manager counts as a game start; every other scene
-        /// clears all state so Update does nothing.
+        /// Any scene with a _GameManager or a TNH_Manager counts as a game start, but Update only
+        /// scans when a TNH_Manager was found; every other scene clears all state so Update does nothing.
         /// </summary>
         private void SceneChanged(Scene from, Scene to)
         {
@@ -122,7 +122,7 @@ namespace EF.BepInPlug.TnHItemStore
                 MyList = new Dictionary<Vector3, GameObject>();
                 ThisScanObjList = new List<Vector3>();
                 WaitList = new List<GameObject>();
-                isTnH = true;
+                isTnH = Manager != null;
                 timer = 0;
                 LastHoldChangeCounter = -1;
                 EF_TnHItemStore_GlobalObject.GetInstance().HoldChangeCounter = 0;
