@@ -26,13 +26,14 @@ namespace EF.BepInPlug.TnHItemStore
         /// Stores currently assigned, keyed by the supply point's position; a key mapped to null
         /// marks a point whose store was parked.
         /// </summary>
-        private Dictionary<Vector3, GameObject> MyList;
+        private Dictionary<Vector3, GameObject> AssignedStores;
         /// <summary>
         /// Parked stores ready for reuse, each positioned at the off-map point (10000, 10000, 500).
         /// </summary>
         private List<GameObject> WaitList;
         /// <summary>
-        /// Positions seen in the current scan; any MyList key absent from it gets its store parked.
+        /// Positions seen in the current scan; any AssignedStores key absent from it gets its store
+        /// parked.
         /// </summary>
         private List<Vector3> ThisScanObjList;
         private AnvilCallback<GameObject> ACallback;
@@ -119,7 +120,7 @@ namespace EF.BepInPlug.TnHItemStore
                 ReadConfig();
                 SetConfigSprite();
                 Manager = UnityEngine.Object.FindObjectOfType<TNH_Manager>();
-                MyList = new Dictionary<Vector3, GameObject>();
+                AssignedStores = new Dictionary<Vector3, GameObject>();
                 ThisScanObjList = new List<Vector3>();
                 WaitList = new List<GameObject>();
                 isTnH = Manager != null;
@@ -149,7 +150,7 @@ namespace EF.BepInPlug.TnHItemStore
             else
             {
                 Console.Write("No TNH game start");
-                MyList = null;
+                AssignedStores = null;
                 isTnH = false;
                 Manager = null;
                 timer = 0;
@@ -186,10 +187,10 @@ namespace EF.BepInPlug.TnHItemStore
                     {
                         // The key is the constructor's position, not the raised one, so it matches
                         // the key used by the scan.
-                        MyList[Pos] = Store;
+                        AssignedStores[Pos] = Store;
                     }else
                     {
-                        MyList.Add(Pos, Store);
+                        AssignedStores.Add(Pos, Store);
                     }
                 }
             }
@@ -250,12 +251,12 @@ namespace EF.BepInPlug.TnHItemStore
                     }
                     foreach (var sp in SupplyPoints)
                     {
-                        if (MyList.ContainsKey(sp.gameObject.transform.position))
+                        if (AssignedStores.ContainsKey(sp.gameObject.transform.position))
                         {
                             GameObject ss = null;
                             // A known point needs a store again when its entry was nulled by
                             // parking or its object was destroyed.
-                            if(!MyList.TryGetValue(sp.gameObject.transform.position,out ss) || !ss)
+                            if(!AssignedStores.TryGetValue(sp.gameObject.transform.position,out ss) || !ss)
                             {
                                 if (WaitList.Count>0)
                                 {
@@ -268,7 +269,7 @@ namespace EF.BepInPlug.TnHItemStore
                                         WaitList[0].transform.position = new Vector3(10000, 10000, 500);
                                     }
                                     WaitList[0].transform.rotation = sp.gameObject.transform.rotation;
-                                    MyList[sp.gameObject.transform.position] = WaitList[0];
+                                    AssignedStores[sp.gameObject.transform.position] = WaitList[0];
                                     WaitList.RemoveAt(0);
                                 }
                                 else
@@ -289,7 +290,7 @@ namespace EF.BepInPlug.TnHItemStore
                                     WaitList[0].transform.position = new Vector3(10000, 10000, 500);
                                 }
                                 WaitList[0].transform.rotation = sp.gameObject.transform.rotation;
-                                MyList.Add(sp.gameObject.transform.position, WaitList[0]);
+                                AssignedStores.Add(sp.gameObject.transform.position, WaitList[0]);
                                 WaitList.RemoveAt(0);
                             }else
                             {
@@ -305,17 +306,17 @@ namespace EF.BepInPlug.TnHItemStore
                     // Keys are gathered first because the dictionary cannot be changed while it is
                     // being enumerated.
                     var keys = new List<Vector3>();
-                    foreach(var pos in MyList.Keys)
+                    foreach(var pos in AssignedStores.Keys)
                     {
                         if (!ThisScanObjList.Contains(pos))
                         {
                             // Null or destroyed entries are skipped, so a parked store is never
                             // added to WaitList twice.
-                            if (MyList[pos])
+                            if (AssignedStores[pos])
                             {
                                 Console.Write("Move out a store for a invalid supply point.");
-                                MyList[pos].gameObject.transform.position = new Vector3(10000, 10000, 500);
-                                WaitList.Add(MyList[pos]);
+                                AssignedStores[pos].gameObject.transform.position = new Vector3(10000, 10000, 500);
+                                WaitList.Add(AssignedStores[pos]);
                                 keys.Add(pos);
                             }
                         }
@@ -324,7 +325,7 @@ namespace EF.BepInPlug.TnHItemStore
                     {
                         // Keys are kept with a null value rather than removed, so the same
                         // position later takes the "old supply point" branch.
-                        MyList[pos] = null;
+                        AssignedStores[pos] = null;
                     }
                 }
             }
