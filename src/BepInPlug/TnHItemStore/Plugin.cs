@@ -162,10 +162,10 @@ namespace EF.BepInPlug.TnHItemStore
             }
         }
         /// <summary>
-        /// Method true overwrites an existing key; false uses Add, which throws if the key already
+        /// Overwrite true replaces an existing key; false uses Add, which throws if the key already
         /// exists.
         /// </summary>
-        IEnumerator SpawnItemStoreC(Vector3 Pos,Quaternion Rot,Vector3 Axis,bool Method)
+        IEnumerator SpawnItemStoreC(Vector3 Pos,Quaternion Rot,Vector3 Axis,bool Overwrite)
         {
             if (ACallback.Result)
             {
@@ -183,7 +183,7 @@ namespace EF.BepInPlug.TnHItemStore
                 Store.transform.rotation = Rot;
                 if (Store)
                 {
-                    if (Method == true)
+                    if (Overwrite)
                     {
                         // The key is the constructor's position, not the raised one, so it matches
                         // the key used by the scan.
@@ -199,9 +199,9 @@ namespace EF.BepInPlug.TnHItemStore
                 Console.Write("TnHItemStore:Can't find store object,please wait for the assets load or report a bug,current scene name : {0}", SceneManager.GetActiveScene().name);
             }
         }
-        private void SpawnItemStore(Vector3 Pos, Quaternion Rot, Vector3 Axis,bool Method)
+        private void SpawnItemStore(Vector3 Pos, Quaternion Rot, Vector3 Axis,bool Overwrite)
         {
-            StartCoroutine(SpawnItemStoreC(Pos, Rot, Axis, Method));
+            StartCoroutine(SpawnItemStoreC(Pos, Rot, Axis, Overwrite));
         }
         void Start()
         {
@@ -253,10 +253,10 @@ namespace EF.BepInPlug.TnHItemStore
                     {
                         if (AssignedStores.ContainsKey(sp.gameObject.transform.position))
                         {
-                            GameObject ss = null;
+                            GameObject Store = null;
                             // A known point needs a store again when its entry was nulled by
                             // parking or its object was destroyed.
-                            if(!AssignedStores.TryGetValue(sp.gameObject.transform.position,out ss) || !ss)
+                            if(!AssignedStores.TryGetValue(sp.gameObject.transform.position,out Store) || !Store)
                             {
                                 if (WaitList.Count>0)
                                 {

@@ -13,8 +13,8 @@ namespace EF.HarmonyPatch.TnHItemStore
             // Public instance lookup; if the method is missing, the null target makes the Patch
             // call fail.
             MethodInfo HoldPointCompleted = typeof(TNH_Manager).GetMethod("HoldPointCompleted", BindingFlags.Public | BindingFlags.Instance);
-            MethodInfo NewHoldPointCompleted = typeof(EF_TnHItemStore_GlobalObject).GetMethod("OnHoldEnd");
-            harmony.Patch(HoldPointCompleted, postfix: new HarmonyMethod(NewHoldPointCompleted));
+            MethodInfo OnHoldEnd = typeof(EF_TnHItemStore_GlobalObject).GetMethod("OnHoldEnd");
+            harmony.Patch(HoldPointCompleted, postfix: new HarmonyMethod(OnHoldEnd));
         }
     }
 }
