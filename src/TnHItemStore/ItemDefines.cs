@@ -28,14 +28,11 @@ namespace EF.TnHItemStore
         {
 
         }
-        /// <summary>
-        /// ins is the item ID, ini the token price, c the item count.
-        /// </summary>
-        public TnHItemStore_ItemDefine(string ins,int ini,int c)
+        public TnHItemStore_ItemDefine(string id,int tokenPrice,int itemCount)
         {
-            ID = ins;
-            TokenPrice = ini;
-            ItemCount = c;
+            ID = id;
+            TokenPrice = tokenPrice;
+            ItemCount = itemCount;
         }
     }
     [Serializable]
