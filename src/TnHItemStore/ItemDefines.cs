@@ -47,18 +47,16 @@ namespace EF.TnHItemStore
     {
         public static string GetUserProfilePath()
         {
-            string path = Environment.ExpandEnvironmentVariables("%USERPROFILE%\\AppData\\LocalLow\\RUST LTD\\Hot Dogs Horseshoes and Hand Grenades");
-            return path;
+            return Environment.ExpandEnvironmentVariables("%USERPROFILE%\\AppData\\LocalLow\\RUST LTD\\Hot Dogs Horseshoes and Hand Grenades");
         }
         public static string CheckEFConfigFolder(string SubName)
         {
-            string t = ConfigHelper.GetUserProfilePath();
-            string p = t + "\\EF\\" + SubName + "\\";
-            if (!Directory.Exists(p))
+            string path = GetUserProfilePath() + "\\EF\\" + SubName + "\\";
+            if (!Directory.Exists(path))
             {
-                Directory.CreateDirectory(p);
+                Directory.CreateDirectory(path);
             }
-            return p;
+            return path;
         }
         /// <summary>
         /// Truncates the file before writing so that shorter output leaves no trailing bytes from
@@ -82,10 +80,7 @@ namespace EF.TnHItemStore
         {
             using FileStream fs = new FileStream(path, FileMode.Open);
             XmlSerializer serializer = new XmlSerializer(typeof(TnHItemStore_ItemDefines));
-            TnHItemStore_ItemDefines target = new TnHItemStore_ItemDefines();
-            target = serializer.Deserialize(fs) as TnHItemStore_ItemDefines;
-            fs.Close();
-            return target;
+            return serializer.Deserialize(fs) as TnHItemStore_ItemDefines;
         }
     }
 }

@@ -231,10 +231,9 @@ namespace EF.BepInPlug.TnHItemStore
                     List<TNH_ObjectConstructor> SupplyPoints = new List<TNH_ObjectConstructor>();
                     foreach (var sp in Manager.SupplyPoints)
                     {
-                        Type type = typeof(TNH_SupplyPoint);
                         // Reads the private m_constructor field, which is null for supply points
                         // that have no constructor.
-                        FieldInfo constructor = type.GetField("m_constructor", BindingFlags.Instance|BindingFlags.NonPublic);
+                        FieldInfo constructor = typeof(TNH_SupplyPoint).GetField("m_constructor", BindingFlags.Instance|BindingFlags.NonPublic);
                         GameObject target = (GameObject)constructor.GetValue(sp);
                         if (target != null)
                         {
@@ -315,7 +314,7 @@ namespace EF.BepInPlug.TnHItemStore
                             if (AssignedStores[pos])
                             {
                                 Console.Write("Move out a store for a invalid supply point.");
-                                AssignedStores[pos].gameObject.transform.position = new Vector3(10000, 10000, 500);
+                                AssignedStores[pos].transform.position = new Vector3(10000, 10000, 500);
                                 WaitList.Add(AssignedStores[pos]);
                                 keys.Add(pos);
                             }
