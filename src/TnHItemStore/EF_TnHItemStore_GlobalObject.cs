@@ -1,8 +1,6 @@
 using FistVR;
 using System;
 using System.Collections.Generic;
-using System.Xml.Serialization;
-using UnityEngine;
 
 namespace EF.TnHItemStore
 {
